@@ -1,0 +1,10 @@
+using PetaPoco;
+using Brilatec.QUAVIBEX.Model;
+using Brilatec.QUAVIBEX.IDAL;
+
+namespace Brilatec.QUAVIBEX.PetaPocoDAL
+{
+    public class NewsItemDAL : ABaseDAL<NewsItem>, INewsItemDAL
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using Brilatec.QUAVIBEX.IBLL;
+using Brilatec.QUAVIBEX.Model;
+namespace Brilatec.QUAVIBEX.PetaPocoBLL
+{
+    public partial class QUAVIBEXTypeService : ABaseService<QUAVIBEXType>, IYGBHTypeService
+    {
+        protected override void SetCurrentDAL()
+        {
+            this.CurrentDAL = this.DbSession.QUAVIBEXTypeDAL;
+        }
+    }
+}

@@ -1,0 +1,218 @@
+using Brilatec.QUAVIBEX.IBLL;
+using Brilatec.QUAVIBEX.Model;
+using System.IO;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text;
+using SharpSpider;
+
+namespace Brilatec.QUAVIBEX.PetaPocoBLL
+{
+    public partial class SettingsService : ABaseService<Settings>, ISettingsService
+    {
+		static int _dataBaseVersion = 18;
+		static string _versionName = "_dataBaseVersion";
+		
+		public bool CheckDataBaseVersion()
+		{
+			int oldDataBaseVersion = 0;
+			Settings iDataBaseVersion = null;
+			try
+			{
+				iDataBaseVersion = GetEntity(s => s.key == _versionName);
+			}
+			catch
+			{
+			}
+			if (null != iDataBaseVersion)
+			{
+				oldDataBaseVersion = int.TryParse(iDataBaseVersion.value?.Trim() ?? "", out int v) ? v : 0;
+			}
+			bool ret = true;
+			if (oldDataBaseVersion>_dataBaseVersion)
+			{
+				ret = false;
+			}
+			else if (oldDataBaseVersion<_dataBaseVersion)
+				UpdateDataBaseVersion(oldDataBaseVersion, _dataBaseVersion);
+			return ret;
+		}
+		public void Vacuum()
+		{
+			this.DbSession.SettingsDAL.Vacuum();
+		}
+		private List<BookSource> GetBookSource()
+		{
+			StringBuilder sb = new StringBuilder();
+			using (var sr = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(@"Brilatec.QUAVIBEX.PetaPocoBLL.BookSources.json")))
+			{
+				string text;
+				while ((text = sr.ReadLine()) != null)
+				{
+					sb.Append(text);
+				}
+			}
+			return Spider.JsonToObject<List<BookSource>>(sb.ToString());
+		}
+		private short AddVoiceTABLE()
+		{
+			//添加"声音"表
+			this.DbSession.SettingsDAL.UpdateDataBase4();
+			//添加与"声音"相关的数据
+			const short SourceVOICE = 3;
+			SpecialType NewListType = new SpecialType();
+			NewListType.Name = "我喜欢";
+			NewListType.Source = SourceVOICE;
+			this.DbSession.SpecialTypeDAL.Add(NewListType);
+			Update(@"_dataBaseVersion","5");
+			return SourceVOICE;
+		}
+		/// <summary>
+		/// 更新数据库版本
+		/// </summary>
+		/// <param name="srcVersion"></param>
+		/// <param name="DestVersion"></param>
+		/// <returns></returns>
+		public bool UpdateDataBaseVersion(int srcVersion,int DestVersion)
+		{
+			for (int i = srcVersion + 1; i <= DestVersion;++i)
+			{
+				switch (i)
+				{
+					case 1:
+						this.DbSession.SettingsDAL.UpdateDataBase1();
+						Update(@"_dataBaseVersion","1");
+						break;
+					case 2://我的收藏
+						this.DbSession.SettingsDAL.UpdateDataBase2();
+						short listType = 1;
+						this.DbSession.QUAVIBEXTypeDAL.Add(new QUAVIBEXType()
+						{
+							TypeName = "我的收藏",
+							Source = listType
+						});
+						Update(@"_dataBaseVersion","2");
+						break;
+					case 3:
+						this.DbSession.SettingsDAL.UpdateDataBase3();
+						listType = 2;
+						this.DbSession.QUAVIBEXTypeDAL.Add(new QUAVIBEXType()
+						{
+							TypeName = "歌单",
+							Source = listType
+						});
+						this.DbSession.SongSheetDAL.Add(new SongSheet()
+						{
+							Name="我喜欢",
+							IsUserAdd=true
+						});
+						Update(@"_dataBaseVersion","3");
+						break;
+					case 5:
+						//添加声音
+						listType = AddVoiceTABLE();
+						Update(@"_dataBaseVersion","5");
+						break;
+					case 6:
+						this.DbSession.SettingsDAL.UpdateDataBase6();
+						Update(@"_dataBaseVersion","6");
+						break;
+					case 7:
+						this.DbSession.SettingsDAL.UpdateDataBase7();
+						Update(@"_dataBaseVersion","7");
+						break;
+					case 8:
+						this.DbSession.SettingsDAL.UpdateDataBase8();
+						Update(@"_dataBaseVersion","8");
+						break;
+					case 9:
+						this.DbSession.SettingsDAL.UpdateDataBase9();
+						Update(@"_dataBaseVersion","9");
+						break;
+					case 10:
+						this.DbSession.SettingsDAL.UpdateDataBase10();
+						Update(@"_dataBaseVersion","10");
+						break;
+					case 11:
+						this.DbSession.SettingsDAL.UpdateDataBase11();
+						Update(@"_dataBaseVersion","11");
+						break;
+					case 12:
+						//添加书源组
+						var cs = GetBookSource();
+						QUAVIBEXType quavibexType = new QUAVIBEXType();
+						quavibexType.TypeName = "精选源";
+						quavibexType.Source = 4;
+						this.DbSession.QUAVIBEXTypeDAL.Add(quavibexType);
+						BookSourceService bookSourceService = new BookSourceService();
+						foreach (var c in cs)
+						{
+							c.TypeID = quavibexType.Id;
+							c.enable = true;
+						}
+						bookSourceService.Add(cs);
+						Update(@"_dataBaseVersion","12");
+						break;
+					case 13:
+						this.DbSession.SettingsDAL.UpdateDataBase13();
+						Update(@"_dataBaseVersion","13");
+						break;
+					case 14:
+						this.DbSession.SettingsDAL.UpdateDataBase14();
+						Update(@"_dataBaseVersion","14");
+						break;
+					case 15:
+						this.DbSession.SettingsDAL.UpdateDataBase15();
+						Update(@"_dataBaseVersion","15");
+						break;
+					case 16:
+						this.DbSession.SettingsDAL.UpdateDataBase16();
+						Update(@"_dataBaseVersion","16");
+						break;
+					case 17:
+						this.DbSession.SettingsDAL.UpdateDataBase17();
+						Update(@"_dataBaseVersion","17");
+						break;
+					case 18:
+						this.DbSession.SettingsDAL.UpdateDataBase18();
+						Update(@"_dataBaseVersion","18");
+						break;
+				}
+			}
+			return true;
+		}
+		public bool Update(string key, string v)
+		{
+			var entity = GetEntity(s => s.key == key);
+			if (null == entity)
+			{
+				this.Add(new Settings() { key = key, value = v });
+			}
+			else
+			{
+				entity.value = v;
+				this.Update(entity);
+			}
+			return true;
+		}
+		public string GetValue(string key,string defaultValue=null)
+		{
+			var entity = GetEntity(s => s.key == key);
+			if(null==entity && !string.IsNullOrEmpty(defaultValue))
+			{
+				this.Add(new Settings() { key = key, value = defaultValue });
+				return defaultValue;
+			}
+			else
+			{
+				if (entity != null)
+					return entity.value;
+			}
+			return null;
+		}
+		protected override void SetCurrentDAL()
+		{
+			this.CurrentDAL = this.DbSession.SettingsDAL;
+		}
+	}
+}

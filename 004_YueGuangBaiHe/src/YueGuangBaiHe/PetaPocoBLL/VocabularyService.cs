@@ -1,0 +1,13 @@
+using Brilatec.QUAVIBEX.IBLL;
+using Brilatec.QUAVIBEX.PetaPocoDAL;
+using Brilatec.QUAVIBEX.Model;
+namespace Brilatec.QUAVIBEX.PetaPocoBLL
+{
+    public partial class VocabularyService : ABaseService<Vocabulary>, IVocabularyService
+    {
+        protected override void SetCurrentDAL()
+        {
+            this.CurrentDAL = this.DbSession.VocabularyDAL;
+        }
+    }
+}
