@@ -10,7 +10,7 @@ namespace Brilatec.QUAVIBEX.Model
     /// </summary>
     [Serializable]
     [TableName("BookTypes")]
-    [PrimaryKey("Id")]
+    [PrimaryKey("BookTypeId")]
     public class BookType : IEntity
     {
         private long _id;

@@ -73,6 +73,7 @@ namespace Brilatec.QUAVIBEX.Model
     /// <summary>
     /// 内容过滤器
     /// </summary>
+    [Serializable]
     [TableName("WordFilters")]
     [PrimaryKey("Id")]
     public class WordFilter : IEntity

@@ -150,6 +150,8 @@ namespace Brilatec.QUAVIBEX.PetaPocoBLL
 							c.TypeID = quavibexType.Id;
 							c.enable = true;
 						}
+						this.DbSession.SettingsDAL.UpdateDataBase15();//书源表要先有第15、17版的列
+						this.DbSession.SettingsDAL.UpdateDataBase17();
 						bookSourceService.Add(cs);
 						Update(@"_dataBaseVersion","12");
 						break;

@@ -1,0 +1,9 @@
+namespace Brilatec.QUAVIBEX.Model
+{
+    /// <summary>
+    /// 数据库实体
+    /// </summary>
+    public interface IEntity
+    {
+    }
+}

@@ -1,0 +1,8 @@
+CREATE TABLE Settings([Id] integer PRIMARY KEY, [key] nvarchar, [value] nvarchar);
+CREATE TABLE BookTypes([BookTypeId] integer PRIMARY KEY, [TypeName] nvarchar, [Uri] nvarchar, [WebName] nvarchar, [NowPageNumber] int, [PageNumber] int, [NextPageUrl] nvarchar, [BackPageUrl] nvarchar);
+CREATE TABLE Books([BookId] integer PRIMARY KEY, [BookPathOrBookUrl] nvarchar, [BookName] nvarchar, [CursorLocation] int, [IsLocalBook] bit, [IsRSSReader] bit, [OpenTime] integer, [SpiderName] nvarchar, [BackReaderDateTime] datetime, [DownloadAddress] nvarchar, [Profile] nvarchar, [NowPageNumber] int, [IsTwoPage] bit, [BookState] nvarchar, [TextIsChange] bit, [BookTypeId] integer, [Author] nvarchar, [CurrentChapter_Id] integer);
+CREATE TABLE Chapters([ChapterId] integer PRIMARY KEY, [ChapterName] nvarchar, [PlayUrl] nvarchar, [ChapterIndex] int, [ChapterPage] int, [CursorStart] int, [CursorEnd] int, [ChapterUrl] nvarchar, [BookId] integer);
+CREATE TABLE Bookmarks([BookmarkId] integer PRIMARY KEY, [ChapterIndex] int, [ChapterPage] int, [Text] nvarchar, [CursorLocation] int, [BookId] integer);
+CREATE TABLE Proxys([Id] integer PRIMARY KEY, [ProxyIP] nvarchar, [IsUse] bit, [FailureCount] int);
+CREATE TABLE WebPageParseDatas([Id] integer PRIMARY KEY, [IsFail] bit, [URLHead] nvarchar, [Title] nvarchar, [bookUrlLength] int, [bookUrlStartRegex] nvarchar, [chapterUrlLength] int, [chapterUrlEndRegex] nvarchar, [chargeBookUrl] nvarchar, [parseMinChapterCount] int, [isEndHtml] bit, [isNotStartUrl] bit);
+INSERT INTO BookTypes([TypeName], [NowPageNumber]) VALUES ('其它', 1), ('玄幻奇幻', 1), ('惊悚悬疑', 1), ('青春校园', 1), ('都市言情', 1), ('历史军事', 1), ('武侠仙侠', 1), ('游戏竞技', 1), ('耽美同人', 1), ('穿越架空', 1), ('文学经典', 1);
