@@ -1,4 +1,3 @@
-using DotMaysWind.Office.epub;
 using HtmlAgilityPack;
 using ICSharpCode.SharpZipLib.Core;
 using ICSharpCode.SharpZipLib.Zip;
