@@ -1,10 +1,10 @@
 #!/usr/bin/env bash
-# Installs what this machine lacks (Mono, libgdiplus, SQLite from Debian's packages), builds and runs every test.
+# Installs what this machine lacks (Mono, libgdiplus, SQLite, libchm-bin from Debian's packages), builds and runs every test.
 set -euo pipefail
 cd "$(dirname "$0")"
 need=()
 command -v mono >/dev/null || need+=(mono-complete)
-for p in libgdiplus libsqlite3-0; do dpkg -s "$p" >/dev/null 2>&1 || need+=("$p"); done
+for p in libgdiplus libsqlite3-0 libchm-bin; do dpkg -s "$p" >/dev/null 2>&1 || need+=("$p"); done
 if [ ${#need[@]} -gt 0 ]; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
 fi

@@ -288,5 +288,21 @@ namespace QUAVIBEX.Tests
             Assert.True(string.IsNullOrWhiteSpace(chapters.Single().Text));
             Assert.Contains("扫描版 PDF 无法识别（没有找到 PP-OCRv5（中文） 模型", File.ReadAllText(Path.Combine(FilePath.EvteNexConfig, "log.txt")));
         }
+        internal static string Data(string name)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
+        }
+
+        [Fact]
+        public void F10_ChmChaptersFromItsContentsFile()
+        {
+            string text;
+            var chapters = Read(Data("book.chm"), out text);
+            Assert.Equal(new[] { "第一章 Beginning", "第二章 Ending" }, Names(chapters));
+            Assert.Contains("First chapter text <one>.", chapters[0].Text);
+            Assert.Contains("Second chapter text.", chapters[1].Text);
+            Assert.Equal(text.Length, chapters[1].CursorEnd + 2 * Environment.NewLine.Length);
+            Assert.False(Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Temp", "book")));
+        }
     }
 }

@@ -44,9 +44,9 @@ namespace EvteNex.ReaderFile.FileForms
                 foreach (var node in urlNodes)
                 {
                     string chapterName = nameNodes[chapters.Count].Attributes["value"].Value;
-                    string chapterUrl = HttpUtility.UrlDecode(node.Attributes["value"].Value).Replace("/", "\\");
-                    if (!chapterUrl.StartsWith("\\"))
-                        chapterUrl = "\\" + chapterUrl;
+                    string chapterUrl = HttpUtility.UrlDecode(node.Attributes["value"].Value).Replace('/', Path.DirectorySeparatorChar);
+                    if (!chapterUrl.StartsWith(Path.DirectorySeparatorChar.ToString()))
+                        chapterUrl = Path.DirectorySeparatorChar + chapterUrl;
                     chapterUrl = extractDirectory + chapterUrl;
                     if (!IsInsideDirectory(extractDirectory, chapterUrl))
                         chapterUrl = null;
@@ -90,7 +90,7 @@ namespace EvteNex.ReaderFile.FileForms
         {
             try
             {
-                string root = Path.GetFullPath(baseDirectory).TrimEnd('\\') + "\\";
+                string root = Path.GetFullPath(baseDirectory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 string full = Path.GetFullPath(filePath);
                 return full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }
@@ -203,8 +203,8 @@ namespace EvteNex.ReaderFile.FileForms
         /// <returns></returns>
         protected string ExtractFile(string path)
         {
-            path = path.Replace("/", "\\");
-            string temp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Temp", Path.GetFileNameWithoutExtension(path)).Replace("/", "\\");
+            path = path.Replace('/', Path.DirectorySeparatorChar);
+            string temp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Temp", Path.GetFileNameWithoutExtension(path)).Replace('/', Path.DirectorySeparatorChar);
             if (!Directory.Exists(temp)) Directory.CreateDirectory(temp);
             using (Process process = new Process())
             {
