@@ -1,4 +1,5 @@
 using System.IO;
+using EvteNex.ReaderFile.Docx;
 using EvteNex.ReaderFile.FileForms;
 using EvteNex.ReaderFile.Txt;
 
@@ -27,6 +28,8 @@ namespace EvteNex.ReaderFile
                 case ".pdf": return new PdfFile();
                 case ".zip": return new PackBookFile();
                 case ".chm": return new CHMFile();
+                case ".doc":
+                case ".ppt": return new DocAndPptFile();
                 default: return null;
             }
         }
