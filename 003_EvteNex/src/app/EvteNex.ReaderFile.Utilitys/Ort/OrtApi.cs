@@ -297,7 +297,7 @@ namespace EvteNex.ReaderFile.Utilitys.Ort
         [UnmanagedFunctionPointer(CallingConvention.Winapi)] private delegate IntPtr D_CreateSessionOptions(out IntPtr options);
         [UnmanagedFunctionPointer(CallingConvention.Winapi)] private delegate IntPtr D_SetSessionGraphOptimizationLevel(IntPtr options, int level);
         [UnmanagedFunctionPointer(CallingConvention.Winapi)] private delegate IntPtr D_SetIntraOpNumThreads(IntPtr options, int threads);
-        [UnmanagedFunctionPointer(CallingConvention.Winapi)] private delegate IntPtr D_CreateSession(IntPtr env, [MarshalAs(UnmanagedType.LPWStr)] string modelPath, IntPtr options, out IntPtr session);
+        [UnmanagedFunctionPointer(CallingConvention.Winapi)] private delegate IntPtr D_CreateSession(IntPtr env, [MarshalAs(UnmanagedType.LPTStr)] string modelPath, IntPtr options, out IntPtr session);
         [UnmanagedFunctionPointer(CallingConvention.Winapi)] private delegate IntPtr D_Run(IntPtr session, IntPtr runOptions, IntPtr[] inputNames, IntPtr[] inputs, UIntPtr inputCount, IntPtr[] outputNames, UIntPtr outputCount, IntPtr[] outputs);
         [UnmanagedFunctionPointer(CallingConvention.Winapi)] private delegate IntPtr D_SessionGetInputCount(IntPtr session, out UIntPtr count);
         [UnmanagedFunctionPointer(CallingConvention.Winapi)] private delegate IntPtr D_SessionGetOutputCount(IntPtr session, out UIntPtr count);
