@@ -98,6 +98,8 @@ namespace QUAVIBEX.Tests
             string why;
             Assert.False(LocalPdfOcr.TryResolveEngine(out none, out why));
             Assert.EndsWith("当前系统没有 Windows.Media.Ocr（需要 Windows 10/11）", why);
+            var microsoft = typeof(LocalPdfOcr).Assembly.GetType("EvteNex.ReaderFile.Utilitys.MicrosoftPdfOcr");
+            Assert.Equal("微软本地 OCR：不可用（当前系统没有 Windows.Media.Ocr（需要 Windows 10/11））", microsoft.GetMethod("Describe").Invoke(null, null));
         }
 
         [Fact]

@@ -87,6 +87,8 @@ namespace QUAVIBEX.Tests
             };
             foreach (var e in expected) Assert.IsType(e.Value, IFileFormFactory.CreateIFileForm(e.Key));
             Assert.Equal("PdfFile", IFileFormFactory.CreateIFileForm("a.pdf").GetType().Name);
+            Assert.Equal("DocAndPptFile", IFileFormFactory.CreateIFileForm("a.doc").GetType().Name);
+            Assert.Equal("DocAndPptFile", IFileFormFactory.CreateIFileForm("a.ppt").GetType().Name);
             Assert.Null(IFileFormFactory.CreateIFileForm("a.exe"));
         }
 

@@ -165,7 +165,7 @@ namespace EvteNex.ReaderFile.Utilitys
             if (images.Count == 0) return null;
             double scale = 1;
             foreach (IPdfImage image in images)
-                if (image.Bounds.Width > 0) scale = Math.Max(scale, image.WidthInSamples / image.Bounds.Width);
+                if (image.BoundingBox.Width > 0) scale = Math.Max(scale, image.WidthInSamples / image.BoundingBox.Width);
             scale = Math.Min(scale, 4);
             Bitmap canvas = new Bitmap(Math.Max(1, (int)(page.Width * scale)), Math.Max(1, (int)(page.Height * scale)));
             using (Graphics g = Graphics.FromImage(canvas))
@@ -180,7 +180,7 @@ namespace EvteNex.ReaderFile.Utilitys
                         using (var ms = new MemoryStream(bytes))
                         using (var bitmap = new Bitmap(ms))
                         {
-                            var b = image.Bounds;
+                            var b = image.BoundingBox;
                             g.DrawImage(bitmap, (float)(b.Left * scale), (float)((page.Height - b.Top) * scale), (float)(b.Width * scale), (float)(b.Height * scale));
                         }
                     }
