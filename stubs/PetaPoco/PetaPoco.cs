@@ -48,7 +48,7 @@ namespace PetaPoco
         private static readonly Dictionary<Type, PocoData> cache = new Dictionary<Type, PocoData>();
 
         public TableInfo TableInfo { get; private set; }
-        public Dictionary<string, PropertyInfo> Columns { get; private set; }
+        internal Dictionary<string, PropertyInfo> Columns { get; private set; }
 
         public static PocoData ForType(Type type, IMapper mapper)
         {
@@ -78,7 +78,7 @@ namespace PetaPoco
             }
         }
 
-        public PropertyInfo Key
+        internal PropertyInfo Key
         {
             get { PropertyInfo p; return Columns.TryGetValue(TableInfo.PrimaryKey, out p) ? p : null; }
         }
