@@ -306,15 +306,15 @@ namespace QUAVIBEX.Tests
             Assert.Equal(text.Length, chapters[1].CursorEnd + 2 * Environment.NewLine.Length);
             Assert.False(Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Temp", "book")));
         }
+
         [Fact]
         public void F9_DocAndPptTextAndChapters()
         {
-            string text;
-            var chapters = Read(Data("book.doc"), out text);
+            var chapters = Read(Data("book.doc"));
             Assert.Equal(new[] { "第一章 开端", "第二章 结尾" }, Names(chapters));
             Assert.Contains("这是第一章的中文正文。\nEnglish text in chapter one.", chapters[0].Text);
 
-            chapters = Read(Data("slides.ppt"), out text);
+            chapters = Read(Data("slides.ppt"));
             Assert.Equal(new[] { "第一章 幻灯片", "第二章 结束" }, Names(chapters));
             Assert.Contains("Hello slide one", chapters[0].Text);
             Assert.Contains("Goodbye slide two", chapters[1].Text);
