@@ -90,9 +90,10 @@ namespace QUAVIBEX.Tests
             Assert.Equal("新", new ChapterService().GetByBook(book.BookId).Single().ChapterName);
 
             // the same path again replaces the book
-            var again = NewBook("/books/d2.txt", 1);
+            var again = NewBook("/books/d2.txt", 2);
             Assert.True(books.Add(again));
             Assert.Equal(1, books.Count(b => b.BookPathOrBookUrl == "/books/d2.txt"));
+            Assert.Equal(2, new ChapterService().GetByBook(again.BookId).Count);
             Assert.Equal("其它", again.BookType.TypeName);
             Assert.True(books.Delete(again));
         }

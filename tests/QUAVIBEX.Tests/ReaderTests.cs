@@ -98,11 +98,11 @@ namespace QUAVIBEX.Tests
             string body = "书名\n第一章 开始\n正文一\n第二章 继续\n正文二\n";
             foreach (var encoding in new Encoding[] { new UTF8Encoding(false), new UTF8Encoding(true), Encoding.Unicode, Encoding.BigEndianUnicode, Encoding.GetEncoding(936) })
             {
-                string text;
-                var chapters = Read(Write("f1-" + encoding.WebName + ".txt", body, encoding), out text);
-                Assert.Equal(body, text);
+                string text, lines = encoding.CodePage == 936 ? body.Replace("\n", "\r\n") : body;
+                var chapters = Read(Write("f1-" + encoding.WebName + ".txt", lines, encoding), out text);
+                Assert.Equal(lines, text);
                 Assert.Equal(new[] { "正文", "第一章 开始", "第二章 继续" }, Names(chapters));
-                Assert.Equal("第二章 继续\n正文二\n", chapters[2].Text);
+                Assert.Equal(lines.Substring(lines.IndexOf("第二章")), chapters[2].Text);
                 Assert.Equal(text.IndexOf("第二章"), chapters[2].CursorStart);
                 Assert.Equal(text.Length, chapters[2].CursorEnd);
             }
@@ -221,11 +221,15 @@ namespace QUAVIBEX.Tests
         public void F8_DocxWrittenAndReadBack()
         {
             string path = Path.Combine(Dir, "f8.docx");
+            var longer = new Book { BookPathOrBookUrl = path };
+            longer.Chapters.Add(new Chapter { Text = string.Concat(Enumerable.Range(0, 2000).Select(i => Guid.NewGuid())) });
+            new DocxFile().Write(longer);
             var book = new Book { BookPathOrBookUrl = path };
             book.Chapters.Add(new Chapter { Text = "第一章 甲" });
             book.Chapters.Add(new Chapter { Text = "甲的内容" });
             book.Chapters.Add(new Chapter { Text = "第二章 乙" });
             new DocxFile().Write(book);
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(path)) Assert.True(zip.TestArchive(true));
             string text;
             var chapters = Read(path, out text);
             Assert.Equal(new[] { "第一章 甲", "第二章 乙" }, Names(chapters));

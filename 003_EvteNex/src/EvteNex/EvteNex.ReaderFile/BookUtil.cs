@@ -8,7 +8,7 @@ namespace EvteNex.ReaderFile
     {
         /// <summary>章节标题：第…章/回/节/卷/集/部/篇，以及序章、楔子、尾声之类，独占一行</summary>
         private static readonly Regex Heading = new Regex(
-            @"^[ \t\u3000]*((第[0-9０-９零〇一二两三四五六七八九十百千万]+[章回节卷集部篇])|序章|序言|楔子|引子|尾声|后记|番外)[^\r\n]{0,40}$",
+            @"^[ \t\u3000]*((第[0-9０-９零〇一二两三四五六七八九十百千万]+[章回节卷集部篇])|序章|序言|楔子|引子|尾声|后记|番外)[^\r\n]{0,40}\r?$",
             RegexOptions.Multiline);
 
         /// <summary>按章节标题切分正文；没有标题时整本是一章。</summary>

@@ -83,7 +83,7 @@ namespace EvteNex.ReaderFile.Utilitys
         /// <summary>模型缓存目录。</summary>
         public string ModelRoot
         {
-            get { return Path.Combine(FilePath.EvteNexConfig, "Models\\ocr\\" + profile.FolderName); }
+            get { return Path.Combine(FilePath.EvteNexConfig, "Models", "ocr", profile.FolderName); }
         }
 
         public void Configure(string dir)
@@ -200,9 +200,9 @@ namespace EvteNex.ReaderFile.Utilitys
                 var candidates = new List<string>();
                 if (!string.IsNullOrEmpty(modelDir)) candidates.Add(modelDir);
                 string exe = AppDomain.CurrentDomain.BaseDirectory;
-                candidates.Add(Path.Combine(exe, "Lib\\ocr\\" + profile.FolderName));
-                candidates.Add(Path.Combine(exe, "ocr\\" + profile.FolderName));
-                try { candidates.Add(Path.Combine(FilePath.EvteNexConfig, "Models\\ocr\\" + profile.FolderName)); } catch { }
+                candidates.Add(Path.Combine(exe, "Lib", "ocr", profile.FolderName));
+                candidates.Add(Path.Combine(exe, "ocr", profile.FolderName));
+                try { candidates.Add(Path.Combine(FilePath.EvteNexConfig, "Models", "ocr", profile.FolderName)); } catch { }
                 foreach (string d in candidates)
                 {
                     if (string.IsNullOrEmpty(d) || !Directory.Exists(d)) continue;

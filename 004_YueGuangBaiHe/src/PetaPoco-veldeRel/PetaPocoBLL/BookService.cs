@@ -20,7 +20,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoBLL
         {
             if (CurrentDAL.Count(b => b.BookPathOrBookUrl == entity.BookPathOrBookUrl) > 0)
             {
-                CurrentDAL.Delete(" BookPathOrBookUrl=" + "'" + (entity.BookPathOrBookUrl ?? "").Replace("'", "''") + "'");
+                CurrentDAL.GetEntities(" BookPathOrBookUrl=" + "'" + (entity.BookPathOrBookUrl ?? "").Replace("'", "''") + "'").ForEach(old => Delete(old));
             }
             entity.OpenTime = DateTime.Now.AddYears(-3).Ticks;
             entity.BackReaderDateTime = DateTime.Now.AddYears(-3); //设置为已经最近阅读，实际图书没有正式阅读

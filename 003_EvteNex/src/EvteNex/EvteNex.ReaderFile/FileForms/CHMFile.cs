@@ -43,7 +43,7 @@ namespace EvteNex.ReaderFile.FileForms
                 var chapters = new List<Chapter>();
                 foreach (var node in urlNodes)
                 {
-                    string chapterName = nameNodes[chapters.Count].Attributes["value"].Value;
+                    string chapterName = node.ParentNode.SelectSingleNode("param[@name='Name']").Attributes["value"].Value;
                     string chapterUrl = HttpUtility.UrlDecode(node.Attributes["value"].Value).Replace('/', Path.DirectorySeparatorChar);
                     if (!chapterUrl.StartsWith(Path.DirectorySeparatorChar.ToString()))
                         chapterUrl = Path.DirectorySeparatorChar + chapterUrl;

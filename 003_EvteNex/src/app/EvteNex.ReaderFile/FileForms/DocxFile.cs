@@ -85,7 +85,7 @@ namespace EvteNex.ReaderFile.FileForms
             }
             try
             {
-                using (FileStream fs = File.OpenWrite(book.BookPathOrBookUrl))
+                using (FileStream fs = File.Create(book.BookPathOrBookUrl))
                 {
                     xw.Write(fs);
                 }
