@@ -268,11 +268,15 @@ namespace PetaPoco
         public int Delete(object poco)
         {
             var pd = PocoData.ForType(poco.GetType(), _defaultMapper);
-            return Delete(pd.TableInfo.TableName, pd.TableInfo.PrimaryKey, pd.Key.GetValue(poco, null));
+            return Delete(pd.TableInfo.TableName, pd.TableInfo.PrimaryKey, poco, null);
         }
 
-        public int Delete(string tableName, string primaryKeyName, object primaryKeyValue)
+        /// <summary>Deletes the row whose key is primaryKeyValue, or, when that is null, the poco's own key.</summary>
+        public int Delete(string tableName, string primaryKeyName, object poco, object primaryKeyValue)
         {
+            PropertyInfo key;
+            if (primaryKeyValue == null && PocoData.ForType(poco.GetType(), _defaultMapper).Columns.TryGetValue(primaryKeyName, out key))
+                primaryKeyValue = key.GetValue(poco, null);
             return Execute(string.Format("DELETE FROM {0} WHERE [{1}]=@0", tableName, primaryKeyName), primaryKeyValue);
         }
 

@@ -129,7 +129,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 {
                     conn.Open();
                     var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
-                    int num = db.Delete(pd.TableInfo.TableName, pd.TableInfo.PrimaryKey, id);
+                    int num = db.Delete(pd.TableInfo.TableName, pd.TableInfo.PrimaryKey, null, id);
                     return num;
                 }
             }
@@ -149,7 +149,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                         var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
                         foreach (int id in idList)
                         {
-                            db.Delete(pd.TableInfo.TableName, pd.TableInfo.PrimaryKey, id);
+                            db.Delete(pd.TableInfo.TableName, pd.TableInfo.PrimaryKey, null, id);
                         }
                         db.CompleteTransaction();
                         return idList.Count;
