@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using EvteNex.Common;
 using EvteNex.ReaderFile.Utilitys;
 using Xunit;
@@ -48,6 +49,14 @@ namespace QUAVIBEX.Tests
                 g.Clear(Color.White);
                 g.DrawString(Line, font, Brushes.Black, 16, 14);
                 Assert.Equal(Line, PpOcrEngine.V5.Recognize(page).Trim());
+
+                // Unload from another thread waits for the page in hand instead of freeing its sessions
+                var stop = new CancellationTokenSource();
+                var unloader = Task.Run(() => { while (!stop.IsCancellationRequested) { PpOcrEngine.V5.Unload(); Thread.Sleep(5); } });
+                var texts = Enumerable.Range(0, 20).Select(i => PpOcrEngine.V5.Recognize(page).Trim()).ToList();
+                stop.Cancel();
+                unloader.Wait();
+                Assert.All(texts, t => Assert.Equal(Line, t));
             }
             PpOcrEngine.V5.Unload();
         }

@@ -155,9 +155,11 @@ namespace QUAVIBEX.Tests
         [Fact]
         public void F4_Fb2Sections()
         {
-            var chapters = Read(Write("f4.fb2", "<?xml version=\"1.0\" encoding=\"utf-8\"?><FictionBook><body><section><title><p>第一章</p></title><p>一</p></section><section><title><p>第二章</p></title><p>二</p></section></body></FictionBook>"));
+            string text;
+            var chapters = Read(Write("f4.fb2", "<?xml version=\"1.0\" encoding=\"utf-8\"?><FictionBook><body><section><title><p>第一章</p></title><p>一</p></section><section><title><p>第二章</p></title><p>二</p></section></body></FictionBook>"), out text);
             Assert.Equal(new[] { "第一章", "第二章" }, Names(chapters));
             Assert.Contains("二", chapters[1].Text);
+            Assert.Equal(chapters[1].Text, text.Substring(chapters[1].CursorStart, chapters[1].Text.Length));
         }
 
         [Fact]
@@ -229,6 +231,7 @@ namespace QUAVIBEX.Tests
             book.Chapters.Add(new Chapter { Text = "甲的内容" });
             book.Chapters.Add(new Chapter { Text = "第二章 乙" });
             new DocxFile().Write(book);
+            Assert.Throws<DirectoryNotFoundException>(() => new DocxFile().Write(new Book { BookPathOrBookUrl = Path.Combine(Dir, "missing", "f8.docx") }));
             using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipFile(path)) Assert.True(zip.TestArchive(true));
             string text;
             var chapters = Read(path, out text);
@@ -307,8 +310,10 @@ namespace QUAVIBEX.Tests
             Assert.Equal(new[] { "第一章 Beginning", "第二章 Ending" }, Names(chapters));
             Assert.Contains("First chapter text <one>.", chapters[0].Text);
             Assert.Contains("Second chapter text.", chapters[1].Text);
-            Assert.Equal(text.Length, chapters[1].CursorEnd + 2 * Environment.NewLine.Length);
+            Assert.Equal(text.Length, chapters[1].CursorEnd);
             Assert.False(Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Temp", "book")));
+            // no contents file: each page is a chapter named by its first line, which may be its only line
+            Assert.Equal("第一章 Only line", Read(Data("plain.chm")).Single().ChapterName);
         }
 
         [Fact]

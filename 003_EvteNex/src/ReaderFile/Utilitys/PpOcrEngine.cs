@@ -288,7 +288,9 @@ namespace EvteNex.ReaderFile.Utilitys
             lastError = null;
             if (page == null) return string.Empty;
             string why;
-            if (!EnsureLoaded(out why)) return string.Empty;
+            // 识别全程持有 sync：Unload / Configure / Download 要等这一页识别完才能释放会话
+            System.Threading.Monitor.Enter(sync);
+            if (!EnsureLoaded(out why)) { System.Threading.Monitor.Exit(sync); return string.Empty; }
             try
             {
                 float[] prob;
@@ -346,6 +348,7 @@ namespace EvteNex.ReaderFile.Utilitys
                 lastError = profile.DisplayName + " 识别失败：" + ex.Message;
                 return string.Empty;
             }
+            finally { System.Threading.Monitor.Exit(sync); }
         }
 
         /// <summary>整行只有页码（纯数字 / "- 12 -" 之类）时跳过——它会被混进阅读顺序里当正文。</summary>

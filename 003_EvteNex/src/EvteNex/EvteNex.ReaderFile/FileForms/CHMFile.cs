@@ -74,7 +74,7 @@ namespace EvteNex.ReaderFile.FileForms
                     chapters[i].ChapterIndex = i % 30;
                     chapters[i].ChapterPage = (int)(i / 30) + 1;
                     chapters[i].CursorStart = cursorIndex;
-                    cursorIndex += chapters[i].Text.Length;
+                    cursorIndex += chapters[i].Text.Length + Environment.NewLine.Length;
                     chapters[i].CursorEnd = cursorIndex;
                     sb.AppendLine(chapters[i].Text);
                 }
@@ -161,7 +161,7 @@ namespace EvteNex.ReaderFile.FileForms
                 int index = c.Text.IndexOf("\n");
                 if (index < 2)
                     index = c.Text.IndexOf("\n", index + 1);
-                c.ChapterName = c.Text.Substring(0, index).Replace("\r\n", "").Trim();
+                c.ChapterName = c.Text.Substring(0, index == -1 ? c.Text.Length : index).Replace("\r\n", "").Trim();
                 while (string.IsNullOrWhiteSpace(c.ChapterName) && index != -1)
                 {
                     index = c.Text.IndexOf("\n", index + 1);

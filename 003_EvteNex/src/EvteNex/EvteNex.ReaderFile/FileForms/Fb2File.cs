@@ -52,7 +52,7 @@ namespace EvteNex.ReaderFile.FileForms
                 chapters[i].ChapterIndex = i % 30;
                 chapters[i].ChapterPage = i / 30 + 1;
                 chapters[i].CursorStart = cursor;
-                cursor += (chapters[i].Text == null ? 0 : chapters[i].Text.Length);
+                cursor += (chapters[i].Text == null ? 0 : chapters[i].Text.Length) + Environment.NewLine.Length;
                 chapters[i].CursorEnd = cursor;
                 if (sb != null) sb.AppendLine(chapters[i].Text);
             }

@@ -92,7 +92,7 @@ namespace EvteNex.ReaderFile.FileForms
             }
             catch (IOException io)
             {
-
+                throw;
             }
         }
     }
