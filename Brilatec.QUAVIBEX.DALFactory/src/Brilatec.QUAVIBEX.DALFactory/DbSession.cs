@@ -33,6 +33,6 @@ namespace Brilatec.QUAVIBEX.DALFactory
 		public IVoiceItemDAL VoiceItemDAL { get { return StaticDALFactory.GetVoiceItemDAL(); } }
 		public IWebPageParseDataDAL WebPageParseDataDAL { get { return StaticDALFactory.GetWebPageParseDataDAL(); } }
 		public IWordFilterDAL WordFilterDAL { get { return StaticDALFactory.GetWordFilterDAL(); } }
-		public IYGBHTypeDAL QUAVIBEXTypeDAL { get { return StaticDALFactory.GetQUAVIBEXTypeDAL(); } }
+		public IQUAVIBEXTypeDAL QUAVIBEXTypeDAL { get { return StaticDALFactory.GetQUAVIBEXTypeDAL(); } }
 	}
 }

@@ -217,10 +217,10 @@ namespace Brilatec.QUAVIBEX.DALFactory
 			return new WordFilterDAL();
 		}
 		/// <summary>
-		/// 获取YGBHType数据访问对象IYGBHTypeDAL
+		/// 获取QUAVIBEXType数据访问对象IQUAVIBEXTypeDAL
 		/// </summary>
 		/// <returns></returns>
-		public static IYGBHTypeDAL GetQUAVIBEXTypeDAL()
+		public static IQUAVIBEXTypeDAL GetQUAVIBEXTypeDAL()
 		{
 			return new QUAVIBEXTypeDAL();
 		}

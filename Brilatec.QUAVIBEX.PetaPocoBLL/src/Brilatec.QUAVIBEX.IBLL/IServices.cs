@@ -28,5 +28,5 @@ namespace Brilatec.QUAVIBEX.IBLL
     public interface IVoiceItemService : IBaseService<VoiceItem> { }
     public interface IWebPageParseDataService : IBaseService<WebPageParseData> { }
     public interface IWordFilterService : IBaseService<WordFilter> { }
-    public interface IYGBHTypeService : IBaseService<QUAVIBEXType> { }
+    public interface IQUAVIBEXTypeService : IBaseService<QUAVIBEXType> { }
 }

@@ -47,5 +47,5 @@ namespace Brilatec.QUAVIBEX.IDAL
     public interface IVoiceItemDAL : IBaseDAL<VoiceItem> { }
     public interface IWebPageParseDataDAL : IBaseDAL<WebPageParseData> { }
     public interface IWordFilterDAL : IBaseDAL<WordFilter> { }
-    public interface IYGBHTypeDAL : IBaseDAL<QUAVIBEXType> { }
+    public interface IQUAVIBEXTypeDAL : IBaseDAL<QUAVIBEXType> { }
 }

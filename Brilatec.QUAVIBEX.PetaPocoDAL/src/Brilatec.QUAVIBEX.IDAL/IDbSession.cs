@@ -31,6 +31,6 @@ namespace Brilatec.QUAVIBEX.IDAL
         IVoiceItemDAL VoiceItemDAL { get; }
         IWebPageParseDataDAL WebPageParseDataDAL { get; }
         IWordFilterDAL WordFilterDAL { get; }
-        IYGBHTypeDAL QUAVIBEXTypeDAL { get; }
+        IQUAVIBEXTypeDAL QUAVIBEXTypeDAL { get; }
     }
 }

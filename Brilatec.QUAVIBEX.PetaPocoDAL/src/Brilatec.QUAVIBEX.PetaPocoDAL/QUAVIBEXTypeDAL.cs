@@ -8,7 +8,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
     /// <summary>
     /// QUAVIBEXTypeDAL
     /// </summary>
-    public class QUAVIBEXTypeDAL : ABaseDAL<QUAVIBEXType>, IYGBHTypeDAL
+    public class QUAVIBEXTypeDAL : ABaseDAL<QUAVIBEXType>, IQUAVIBEXTypeDAL
     {
         /// <summary>
         /// 构造函数
