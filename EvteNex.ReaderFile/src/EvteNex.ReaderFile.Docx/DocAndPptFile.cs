@@ -21,9 +21,8 @@ namespace EvteNex.ReaderFile.Docx
             }
             else
             {
-                text = string.Format("Cannot extract content from this file.");
+                text = "Cannot extract content from this file.";
             }
-            officeFile = null;
             sb.Append(text);
 
             return BookUtil.SplitChapters(text);

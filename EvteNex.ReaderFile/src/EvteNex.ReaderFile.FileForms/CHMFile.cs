@@ -37,7 +37,6 @@ namespace EvteNex.ReaderFile.FileForms
                 var document = new HtmlAgilityPack.HtmlDocument();
                 document.LoadHtml(File.ReadAllText(hhcFile, encoding));
                 var urlNodes = document.DocumentNode.SelectNodes(".//param[@name='Local']");
-                var nameNodes = document.DocumentNode.SelectNodes(".//param[@name='Name']");
                 if (urlNodes == null)
                     throw new Exception("解析hhc文件失败");
                 var chapters = new List<Chapter>();
@@ -65,14 +64,14 @@ namespace EvteNex.ReaderFile.FileForms
                         tasks[i] = Task.CompletedTask;
                         continue;
                     }
-                    tasks[i] = ReaderTextAsync(chapters, i, encoding);
+                    tasks[i] = ReadTextAsync(chapters, i, encoding);
                 }
                 Task.WaitAll(tasks);
                 int cursorIndex = 0;
                 for (int i = 0; i < chapters.Count; i++)
                 {
                     chapters[i].ChapterIndex = i % 30;
-                    chapters[i].ChapterPage = (int)(i / 30) + 1;
+                    chapters[i].ChapterPage = i / 30 + 1;
                     chapters[i].CursorStart = cursorIndex;
                     cursorIndex += chapters[i].Text.Length + Environment.NewLine.Length;
                     chapters[i].CursorEnd = cursorIndex;
@@ -117,11 +116,11 @@ namespace EvteNex.ReaderFile.FileForms
         /// <summary>
         /// 根据未解压过的chm文件生成的解压Txt文件，转换成Chapter类
         /// </summary>
-        /// <param name="v">未解压过的chm文件生成的解压Txt文件路径</param>
+        /// <param name="txtDirectory">未解压过的chm文件生成的解压Txt文件路径</param>
         /// <returns></returns>
-        private List<Chapter> GetChapters(string v, StringBuilder sb)
+        private List<Chapter> GetChapters(string txtDirectory, StringBuilder sb)
         {
-            string[] files = Directory.GetFiles(v);
+            string[] files = Directory.GetFiles(txtDirectory);
             return GetChapters(sb, files);
         }
 
@@ -176,7 +175,7 @@ namespace EvteNex.ReaderFile.FileForms
             return chapters;
         }
 
-        private Task ReaderTextAsync(List<Chapter> chapters, int i, Encoding encoding)
+        private Task ReadTextAsync(List<Chapter> chapters, int i, Encoding encoding)
         {
             return Task.Factory.StartNew(() =>
             {
@@ -216,7 +215,7 @@ namespace EvteNex.ReaderFile.FileForms
                 process.StartInfo.FileName = "hh.exe";
                 process.StartInfo.Arguments = string.Format("-decompile \"{0}\" \"{1}\"", temp.Replace("\"", ""), path.Replace("\"", ""));
                 process.Start();
-                string result = process.StandardOutput.ReadToEnd();
+                process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 process.Close();
             }

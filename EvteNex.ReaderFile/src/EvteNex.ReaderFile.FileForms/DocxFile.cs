@@ -1,5 +1,3 @@
-using NPOI.SS.Formula.Functions;
-using NPOI.XSSF.UserModel;
 using NPOI.XWPF.UserModel;
 using Brilatec.QUAVIBEX.Model;
 using System;
@@ -9,8 +7,6 @@ using System.Text;
 using System.Xml;
 using EvteNex.Common;
 using ReaderFile.Utilitys;
-
-using static System.Net.Mime.MediaTypeNames;
 
 namespace EvteNex.ReaderFile.FileForms
 {
@@ -39,10 +35,10 @@ namespace EvteNex.ReaderFile.FileForms
             {
                 sb.Clear();
             }
-            return ReaderDocx(path, sb);
+            return ReadDocumentXml(path, sb);
         }
 
-        private List<Chapter> ReaderDocx(string path, StringBuilder sb)
+        private List<Chapter> ReadDocumentXml(string path, StringBuilder sb)
         {
             string extractPath = ExtractFile(path);
             string documentPath = extractPath + "/word/document.xml";
@@ -83,16 +79,9 @@ namespace EvteNex.ReaderFile.FileForms
                 var run = paragraph.CreateRun();
                 run.SetText(book.Chapters[i].Text);
             }
-            try
+            using (FileStream fs = File.Create(book.BookPathOrBookUrl))
             {
-                using (FileStream fs = File.Create(book.BookPathOrBookUrl))
-                {
-                    xw.Write(fs);
-                }
-            }
-            catch (IOException io)
-            {
-                throw;
+                xw.Write(fs);
             }
         }
     }

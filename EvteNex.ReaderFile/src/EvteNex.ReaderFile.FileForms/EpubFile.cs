@@ -1,11 +1,8 @@
 using HtmlAgilityPack;
-using ICSharpCode.SharpZipLib.Core;
-using ICSharpCode.SharpZipLib.Zip;
 using Brilatec.QUAVIBEX.Model;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 using EvteNex.Common;
@@ -31,9 +28,9 @@ namespace EvteNex.ReaderFile.FileForms
                 // spine 才是作者给出的阅读顺序，
                 // 见 https://www.w3.org/TR/epub-33/#sec-opf-spine ：
                 // "list of references to the manifest that define the default linear reading order"。
-                HtmlDocument dataExcept = new HtmlDocument();
-                dataExcept.LoadHtml(content);
-                HtmlNodeCollection itemNodes = dataExcept.DocumentNode.SelectNodes(".//item");
+                HtmlDocument opfDocument = new HtmlDocument();
+                opfDocument.LoadHtml(content);
+                HtmlNodeCollection itemNodes = opfDocument.DocumentNode.SelectNodes(".//item");
                 var idToHref = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
                 if (itemNodes != null)
                 {
@@ -47,7 +44,7 @@ namespace EvteNex.ReaderFile.FileForms
                     }
                 }
                 List<string> hrefs = new List<string>();
-                HtmlNodeCollection itemrefNodes = dataExcept.DocumentNode.SelectNodes(".//itemref");
+                HtmlNodeCollection itemrefNodes = opfDocument.DocumentNode.SelectNodes(".//itemref");
                 if (itemrefNodes != null)
                 {
                     foreach (HtmlNode itemref in itemrefNodes)
@@ -94,10 +91,8 @@ namespace EvteNex.ReaderFile.FileForms
                             Chapter chapter = new Chapter();
                             HtmlDocument tempData = new HtmlDocument();
                             tempData.LoadHtml(File.ReadAllText(filePath, System.Text.Encoding.UTF8).Replace("&nbsp;", " "));
-                            chapter.Text = string.Empty;
                             HtmlNode htmlNode = tempData.DocumentNode.SelectSingleNode("//body");
-                            StringBuilder tempSb = new StringBuilder(htmlNode == null ? string.Empty : htmlNode.InnerText); //读取html里面body节点的所有文本
-                            chapter.Text = tempSb.ToString();
+                            chapter.Text = htmlNode == null ? string.Empty : htmlNode.InnerText; //读取html里面body节点的所有文本
                             // 空白章节（只有标签的正文页、封面/版权页等）直接丢弃。
                             if (string.IsNullOrWhiteSpace(chapter.Text)) return;
                             // 章节名：HTML 的 h1-h6 > <title> > 正文首行 > "第N章" 兜底。

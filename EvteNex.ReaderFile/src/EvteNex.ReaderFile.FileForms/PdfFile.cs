@@ -28,8 +28,8 @@ namespace EvteNex.ReaderFile.FileForms
                 for (int p = 1; p <= pdfPages; p++)
                 {
                     ITextExtractionStrategy strategy = new SimpleTextExtractionStrategy();
-                    string mark = PdfTextExtractor.GetTextFromPage(reader, p, strategy);
-                    texts.Add(mark ?? string.Empty);
+                    string pageText = PdfTextExtractor.GetTextFromPage(reader, p, strategy);
+                    texts.Add(pageText ?? string.Empty);
                 }
             }
             finally
@@ -140,15 +140,15 @@ namespace EvteNex.ReaderFile.FileForms
             int index = 0, page = 0;
             for (int p = 1; p <= texts.Count; p++)
             {
-                string mark = texts[p - 1];
+                string pageText = texts[p - 1];
                 bool pageFromOcr = ocrSucceeded[p - 1];
                 if (!pageFromOcr)
                 {
-                    mark = Regex.Replace(mark, @"(?<=.)(\s)(?=.)", "");
-                    mark = Regex.Replace(mark, "。", "。\r\n");
-                    mark = Regex.Replace(mark, "，", "，\r\n");
-                    mark = Regex.Replace(mark, ";", ";\r\n");
-                    mark = Regex.Replace(mark, "：", "：\r\n");
+                    pageText = Regex.Replace(pageText, @"(?<=.)(\s)(?=.)", "");
+                    pageText = Regex.Replace(pageText, "。", "。\r\n");
+                    pageText = Regex.Replace(pageText, "，", "，\r\n");
+                    pageText = Regex.Replace(pageText, ";", ";\r\n");
+                    pageText = Regex.Replace(pageText, "：", "：\r\n");
                 }
 
                 if (index % 30 == 0)
@@ -163,11 +163,11 @@ namespace EvteNex.ReaderFile.FileForms
                     chapters[chapters.Count - 1].CursorEnd = cursorIndex;
                 chapter.ChapterIndex = index;
                 chapter.ChapterPage = page;
-                chapter.Text = mark;
+                chapter.Text = pageText;
                 chapter.ChapterName = "第" + p.ToString() + "页";
-                if (!string.IsNullOrEmpty(mark))
-                    cursorIndex += (mark += "\r\n").Length;
-                sb.Append(mark);
+                if (!string.IsNullOrEmpty(pageText))
+                    cursorIndex += (pageText += "\r\n").Length;
+                sb.Append(pageText);
                 index++;
                 chapters.Add(chapter);
             }

@@ -153,7 +153,7 @@ namespace EvteNex.ReaderFile.FileForms
         private static void Flush(List<byte> pending, StringBuilder output, Encoding ansi)
         {
             if (pending.Count == 0) return;
-            output.Append(GetEncoding(ansi.CodePage).GetString(pending.ToArray()));
+            output.Append(ansi.GetString(pending.ToArray()));
             pending.Clear();
         }
 

@@ -12,10 +12,10 @@ namespace EvteNex.ReaderFile.Txt
     {
         public List<Chapter> Read(string path, StringBuilder sb)
         {
-            var Encoding = FileEncoding.EncodingType.GetType(path); //自动获取编码格式
-            if (Encoding == null)
+            var encoding = FileEncoding.EncodingType.GetType(path); //自动获取编码格式
+            if (encoding == null)
             {
-                Encoding = System.Text.Encoding.Default;
+                encoding = System.Text.Encoding.Default;
             }
             // 一次性读入、整本按章切；文件过大时提前报错。
             long fileSize = 0;
@@ -27,18 +27,18 @@ namespace EvteNex.ReaderFile.Txt
                     Environment.NewLine + "请先用文本编辑器或切书工具把它拆成几个文件再打开。",
                     fileSize / 1024.0 / 1024.0, 150));
             }
-            sb.Append(System.IO.File.ReadAllText(path, Encoding));
+            sb.Append(System.IO.File.ReadAllText(path, encoding));
             return BookUtil.SplitChapters(sb.ToString());
         }
 
         public void Write(Book book)
         {
-            var Encoding = FileEncoding.EncodingType.GetType(book.BookPathOrBookUrl); //自动获取编码格式
-            if (Encoding == null)
+            var encoding = FileEncoding.EncodingType.GetType(book.BookPathOrBookUrl); //自动获取编码格式
+            if (encoding == null)
             {
-                Encoding = System.Text.Encoding.Default;
+                encoding = System.Text.Encoding.Default;
             }
-            System.IO.File.WriteAllText(book.BookPathOrBookUrl, book.Text, Encoding);
+            System.IO.File.WriteAllText(book.BookPathOrBookUrl, book.Text, encoding);
         }
     }
 }

@@ -23,22 +23,22 @@ namespace EvteNex.ReaderFile.Utilitys
         {
             if (string.IsNullOrEmpty(text)) return false;
 
-            int control = 0, significant = 0;
+            int rareOrPrivate = 0, significant = 0;
             foreach (var c in text)
             {
                 if (char.IsWhiteSpace(c)) continue;
                 significant++;
-                if ((c >= '\u3400' && c <= '\u4DBF') || (c >= '\uE000' && c <= '\uF8FF')) control++;
+                if ((c >= '\u3400' && c <= '\u4DBF') || (c >= '\uE000' && c <= '\uF8FF')) rareOrPrivate++;
             }
 
-            int pua = 0;
+            int byteSwapped = 0;
             foreach (var c in text)
             {
-                if ((c & 0xFF) == 0 && c >> 8 >= 0x20 && c >> 8 <= 0x7E) pua++;
+                if ((c & 0xFF) == 0 && c >> 8 >= 0x20 && c >> 8 <= 0x7E) byteSwapped++;
             }
 
-            if (pua * 2 > significant) return true;
-            return significant >= MinTextCharsPerPage && control * 2 > significant;
+            if (byteSwapped * 2 > significant) return true;
+            return significant >= MinTextCharsPerPage && rareOrPrivate * 2 > significant;
         }
     }
 

@@ -446,7 +446,7 @@ namespace EvteNex.ReaderFile.Utilitys
         {
             var boxes = new List<Rectangle>();
             var mask = new bool[prob.Length];
-            for (int i = 0; i < prob.Length; i++) mask[i] = prob[i] >= PpOcrEngine.DetThresh;
+            for (int i = 0; i < prob.Length; i++) mask[i] = prob[i] >= DetThresh;
             var seen = new bool[prob.Length];
             var stack = new int[Math.Min(prob.Length, 1 << 20)];
 
@@ -476,8 +476,8 @@ namespace EvteNex.ReaderFile.Utilitys
                 if (bw < 3 || bh < 3) continue;
                 // PaddleOCR DB 的 unclip 简化版：按面积/周长外扩，rec 对轮廓边缘很敏感。
                 float area = bw * bh;
-                float dis = 2f * (bw + bh);
-                int pad = (int)Math.Round(area * PpOcrEngine.UnclipRatio / Math.Max(1f, dis));
+                float perimeter = 2f * (bw + bh);
+                int pad = (int)Math.Round(area * UnclipRatio / Math.Max(1f, perimeter));
                 int x0 = Math.Max(0, minX - pad);
                 int y0 = Math.Max(0, minY - pad);
                 int x1 = Math.Min(w - 1, maxX + pad);
@@ -510,7 +510,7 @@ namespace EvteNex.ReaderFile.Utilitys
                     ratio = (float)RecMaxWidth / box.Width;
                     recW = RecMaxWidth;
                 }
-                int recH = PpOcrEngine.RecHeight;
+                int recH = RecHeight;
                 // 裁剪 + 归一化：(x / 255 - 0.5) / 0.5，NCHW。
                 var data = new float[3 * recW * recH];
                 using (var crop = new Bitmap(recW, recH, PixelFormat.Format24bppRgb))
@@ -553,7 +553,7 @@ namespace EvteNex.ReaderFile.Utilitys
                     // rec 输出形状 [1,T,classNum]
                     if (os.Length != 3) return string.Empty;
                     int steps = (int)os[1], recCls = (int)os[2];
-                    var logits = OrtApi.ReadFloats(outputs[0], 0, (int)(steps * recCls));
+                    var logits = OrtApi.ReadFloats(outputs[0], 0, steps * recCls);
                     return CtcDecode(logits, steps, recCls);
                 }
                 finally
