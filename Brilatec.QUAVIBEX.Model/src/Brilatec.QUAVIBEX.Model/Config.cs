@@ -22,12 +22,12 @@ namespace Brilatec.QUAVIBEX.Model
             }
 
             //最新数据
-            using (SQLiteConnection ram = new SQLiteConnection(DataSource))
+            using (SQLiteConnection live = new SQLiteConnection(DataSource))
             using (SQLiteConnection file = new SQLiteConnection($"Data Source={destinationFile};Version=3;"))
             {
-                ram.Open();
+                live.Open();
                 file.Open();
-                ram.BackupDatabase(file, "main", "main", -1, null, 0);
+                live.BackupDatabase(file, "main", "main", -1, null, 0);
             }
         }
 

@@ -42,7 +42,6 @@ namespace Brilatec.QUAVIBEX.PetaPocoBLL
         #region 基本方法
 
 
-        #region Z
         /// <summary>
         /// 是否存在该记录
         /// </summary>
@@ -132,7 +131,6 @@ namespace Brilatec.QUAVIBEX.PetaPocoBLL
         {
             return CurrentDAL.GetPageEntities(out total, pageSize, pageIndex, strWHERE, strORDERBY);
         }
-        #endregion
 
 
 

@@ -159,23 +159,23 @@ namespace Brilatec.QUAVIBEX.PetaPocoBLL
         {
             if (chapters == null || chapters.Count < 1) return false;
             foreach (var item in chapters) item.BookId = id;
-            using (IDbConnection db = Config.Connection)
+            using (IDbConnection conn = Config.Connection)
             {
-                using (Database dbc = new Database(db))
+                using (Database db = new Database(conn))
                 {
-                    db.Open();
-                    dbc.BeginTransaction();
+                    conn.Open();
+                    db.BeginTransaction();
                     try
                     {
-                        dbc.Execute("DELETE FROM " + PocoData.ForType(new Chapter().GetType(), dbc._defaultMapper).TableInfo.TableName + " WHERE BookId=@0", id);
+                        db.Execute("DELETE FROM " + PocoData.ForType(typeof(Chapter), db._defaultMapper).TableInfo.TableName + " WHERE BookId=@0", id);
                         for (int i = 0; i < chapters.Count; i++)
-                            dbc.Insert(chapters[i]);
-                        dbc.CompleteTransaction();
+                            db.Insert(chapters[i]);
+                        db.CompleteTransaction();
                         return true;
                     }
                     catch (Exception ex)
                     {
-                        try { dbc.AbortTransaction(); }
+                        try { db.AbortTransaction(); }
                         catch { }
                         TraceLog.WriteException("更新章节表失败（已整体回滚）BookId="+id.ToString(),ex);
                         return false;

@@ -16,17 +16,17 @@ namespace Brilatec.QUAVIBEX.PetaPocoBLL
 		public bool CheckDataBaseVersion()
 		{
 			int oldDataBaseVersion = 0;
-			Settings iDataBaseVersion = null;
+			Settings versionSetting = null;
 			try
 			{
-				iDataBaseVersion = GetEntity(s => s.key == _versionName);
+				versionSetting = GetEntity(s => s.key == _versionName);
 			}
 			catch
 			{
 			}
-			if (null != iDataBaseVersion)
+			if (null != versionSetting)
 			{
-				oldDataBaseVersion = int.TryParse(iDataBaseVersion.value?.Trim() ?? "", out int v) ? v : 0;
+				oldDataBaseVersion = int.TryParse(versionSetting.value?.Trim() ?? "", out int v) ? v : 0;
 			}
 			bool ret = true;
 			if (oldDataBaseVersion>_dataBaseVersion)
@@ -64,7 +64,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoBLL
 			NewListType.Name = "我喜欢";
 			NewListType.Source = SourceVOICE;
 			this.DbSession.SpecialTypeDAL.Add(NewListType);
-			Update(@"_dataBaseVersion","5");
+			Update(_versionName,"5");
 			return SourceVOICE;
 		}
 		/// <summary>
@@ -81,7 +81,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoBLL
 				{
 					case 1:
 						this.DbSession.SettingsDAL.UpdateDataBase1();
-						Update(@"_dataBaseVersion","1");
+						Update(_versionName,"1");
 						break;
 					case 2://我的收藏
 						this.DbSession.SettingsDAL.UpdateDataBase2();
@@ -91,7 +91,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoBLL
 							TypeName = "我的收藏",
 							Source = listType
 						});
-						Update(@"_dataBaseVersion","2");
+						Update(_versionName,"2");
 						break;
 					case 3:
 						this.DbSession.SettingsDAL.UpdateDataBase3();
@@ -106,78 +106,78 @@ namespace Brilatec.QUAVIBEX.PetaPocoBLL
 							Name="我喜欢",
 							IsUserAdd=true
 						});
-						Update(@"_dataBaseVersion","3");
+						Update(_versionName,"3");
 						break;
 					case 5:
 						//添加声音
 						listType = AddVoiceTABLE();
-						Update(@"_dataBaseVersion","5");
+						Update(_versionName,"5");
 						break;
 					case 6:
 						this.DbSession.SettingsDAL.UpdateDataBase6();
-						Update(@"_dataBaseVersion","6");
+						Update(_versionName,"6");
 						break;
 					case 7:
 						this.DbSession.SettingsDAL.UpdateDataBase7();
-						Update(@"_dataBaseVersion","7");
+						Update(_versionName,"7");
 						break;
 					case 8:
 						this.DbSession.SettingsDAL.UpdateDataBase8();
-						Update(@"_dataBaseVersion","8");
+						Update(_versionName,"8");
 						break;
 					case 9:
 						this.DbSession.SettingsDAL.UpdateDataBase9();
-						Update(@"_dataBaseVersion","9");
+						Update(_versionName,"9");
 						break;
 					case 10:
 						this.DbSession.SettingsDAL.UpdateDataBase10();
-						Update(@"_dataBaseVersion","10");
+						Update(_versionName,"10");
 						break;
 					case 11:
 						this.DbSession.SettingsDAL.UpdateDataBase11();
-						Update(@"_dataBaseVersion","11");
+						Update(_versionName,"11");
 						break;
 					case 12:
 						//添加书源组
-						var cs = GetBookSource();
+						var bookSources = GetBookSource();
 						QUAVIBEXType quavibexType = new QUAVIBEXType();
 						quavibexType.TypeName = "精选源";
 						quavibexType.Source = 4;
 						this.DbSession.QUAVIBEXTypeDAL.Add(quavibexType);
 						BookSourceService bookSourceService = new BookSourceService();
-						foreach (var c in cs)
+						foreach (var bookSource in bookSources)
 						{
-							c.TypeID = quavibexType.Id;
-							c.enable = true;
+							bookSource.TypeID = quavibexType.Id;
+							bookSource.enable = true;
 						}
 						this.DbSession.SettingsDAL.UpdateDataBase15();//书源表要先有第15、17版的列
 						this.DbSession.SettingsDAL.UpdateDataBase17();
-						bookSourceService.Add(cs);
-						Update(@"_dataBaseVersion","12");
+						bookSourceService.Add(bookSources);
+						Update(_versionName,"12");
 						break;
 					case 13:
 						this.DbSession.SettingsDAL.UpdateDataBase13();
-						Update(@"_dataBaseVersion","13");
+						Update(_versionName,"13");
 						break;
 					case 14:
 						this.DbSession.SettingsDAL.UpdateDataBase14();
-						Update(@"_dataBaseVersion","14");
+						Update(_versionName,"14");
 						break;
 					case 15:
 						this.DbSession.SettingsDAL.UpdateDataBase15();
-						Update(@"_dataBaseVersion","15");
+						Update(_versionName,"15");
 						break;
 					case 16:
 						this.DbSession.SettingsDAL.UpdateDataBase16();
-						Update(@"_dataBaseVersion","16");
+						Update(_versionName,"16");
 						break;
 					case 17:
 						this.DbSession.SettingsDAL.UpdateDataBase17();
-						Update(@"_dataBaseVersion","17");
+						Update(_versionName,"17");
 						break;
 					case 18:
 						this.DbSession.SettingsDAL.UpdateDataBase18();
-						Update(@"_dataBaseVersion","18");
+						Update(_versionName,"18");
 						break;
 				}
 			}

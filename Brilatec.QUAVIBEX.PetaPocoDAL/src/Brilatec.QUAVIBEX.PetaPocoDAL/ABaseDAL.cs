@@ -24,11 +24,9 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     db.BeginTransaction();
                     try
                     {
-                        var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
                         for (int i = 0; i < entitys.Count; i++)
                         {
-                            T entity = entitys[i];
-                            entity = db.Insert(entity) as T;
+                            db.Insert(entitys[i]);
                         }
                         db.CompleteTransaction();
                         return entitys.Count;
@@ -50,7 +48,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    entity = db.Insert(entity) as T;
+                    db.Insert(entity);
                     return 1;
                 }
             }
@@ -63,7 +61,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
+                    var pd = PocoData.ForType(typeof(T), db._defaultMapper);
                     var query = db.Query<T>("SELECT * FROM " + pd.TableInfo.TableName).AsQueryable();
                     return query.Where(whereLambda).Count();
                 }
@@ -77,8 +75,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    int num = db.Delete(entity);
-                    return num;
+                    return db.Delete(entity);
                 }
             }
         }
@@ -90,9 +87,8 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
-                    int num = db.Execute("DELETE FROM " + pd.TableInfo.TableName + " WHERE " + strWHERE);
-                    return num;
+                    var pd = PocoData.ForType(typeof(T), db._defaultMapper);
+                    return db.Execute("DELETE FROM " + pd.TableInfo.TableName + " WHERE " + strWHERE);
                 }
             }
         }
@@ -109,7 +105,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
+                    var pd = PocoData.ForType(typeof(T), db._defaultMapper);
                     StringBuilder sb = new StringBuilder();
                     sb.Append("SELECT COUNT(1) FROM " + pd.TableInfo.TableName);
                     if (!string.IsNullOrEmpty(strWHERE))//如果不为空
@@ -128,9 +124,8 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
-                    int num = db.Delete(pd.TableInfo.TableName, pd.TableInfo.PrimaryKey, null, id);
-                    return num;
+                    var pd = PocoData.ForType(typeof(T), db._defaultMapper);
+                    return db.Delete(pd.TableInfo.TableName, pd.TableInfo.PrimaryKey, null, id);
                 }
             }
 
@@ -146,7 +141,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     db.BeginTransaction();
                     try
                     {
-                        var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
+                        var pd = PocoData.ForType(typeof(T), db._defaultMapper);
                         foreach (int id in idList)
                         {
                             db.Delete(pd.TableInfo.TableName, pd.TableInfo.PrimaryKey, null, id);
@@ -175,11 +170,9 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    List<T> list = new List<T>();
-                    var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
+                    var pd = PocoData.ForType(typeof(T), db._defaultMapper);
                     var query = db.Query<T>("SELECT * FROM " + pd.TableInfo.TableName).AsQueryable();
-                    list = query.Where(whereLambda).ToList();
-                    return list;
+                    return query.Where(whereLambda).ToList();
                 }
             }
         }
@@ -195,11 +188,9 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    List<T> list = new List<T>();
-                    var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
+                    var pd = PocoData.ForType(typeof(T), db._defaultMapper);
                     var query = db.Query<T>("SELECT * FROM " + pd.TableInfo.TableName + (string.IsNullOrEmpty(strWHERE) ? "" : " WHERE " + strWHERE)).AsQueryable();
-                    list = query.ToList();
-                    return list;
+                    return query.ToList();
                 }
             }
         }
@@ -217,8 +208,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    List<T> list = new List<T>();
-                    var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
+                    var pd = PocoData.ForType(typeof(T), db._defaultMapper);
                     var query = db.Query<T>("SELECT * FROM " + pd.TableInfo.TableName).AsQueryable().Where(whereLambda);
                     if (isAsc)
                     {
@@ -228,8 +218,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     {
                         query = query.OrderByDescending(orderLambda);
                     }
-                    list = query.ToList();
-                    return list;
+                    return query.ToList();
                 }
             }
         }
@@ -251,8 +240,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    List<T> list = new List<T>();
-                    var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
+                    var pd = PocoData.ForType(typeof(T), db._defaultMapper);
                     var query = db.Query<T>("SELECT * FROM " + pd.TableInfo.TableName).AsQueryable().Where(whereLambda);
                     total = query.Count();
                     if (isAsc)
@@ -263,8 +251,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     {
                         query = query.OrderByDescending(orderLambda);
                     }
-                    list = query.Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
-                    return list;
+                    return query.Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                 }
             }
         }
@@ -276,8 +263,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    List<T> list = new List<T>();
-                    var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
+                    var pd = PocoData.ForType(typeof(T), db._defaultMapper);
                     StringBuilder sb = new StringBuilder();
                     sb.Append("SELECT * FROM " + pd.TableInfo.TableName);
                     if (!string.IsNullOrEmpty(strWHERE))
@@ -290,8 +276,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     }
                     var query = db.Query<T>(sb.ToString()).AsQueryable();
                     total = query.Count();
-                    list = query.Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
-                    return list;
+                    return query.Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                 }
             }
         }
@@ -315,7 +300,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                 using (Database db = new Database(conn))
                 {
                     conn.Open();
-                    var pd = PocoData.ForType(new T().GetType(), db._defaultMapper);
+                    var pd = PocoData.ForType(typeof(T), db._defaultMapper);
                     return db.Execute(string.Format("UPDATE {0} SET {1} WHERE {2}", pd.TableInfo.TableName, strUpdate, strWHERE));
                 }
             }

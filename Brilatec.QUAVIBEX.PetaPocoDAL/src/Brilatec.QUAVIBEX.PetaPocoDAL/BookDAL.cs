@@ -28,10 +28,8 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     sb.Append("select b.* ,bt.*,c.* FROM ");
                     sb.Append(" Books b LEFT OUTER JOIN BookTypes bt,Chapters c ");
                     sb.Append(" On b.CurrentChapter_Id=c.ChapterId AND b.BookType_Id=bt.BookTypeId ");
-                    List<Book> list = new List<Book>();
                     var query = db.Query<Book, BookType, Chapter>(sb.ToString()).AsQueryable();
-                    list = query.Where(whereLambda).ToList();
-                    return list;
+                    return query.Where(whereLambda).ToList();
                 }
             }
         }
@@ -47,7 +45,6 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     sb.Append("select b.* ,bt.*,c.* FROM ");
                     sb.Append(" Books b LEFT OUTER JOIN BookTypes bt,Chapters c ");
                     sb.Append(" On b.CurrentChapter_Id=c.ChapterId AND b.BookType_Id=bt.BookTypeId ");
-                    List<Book> list = new List<Book>();
                     var query = db.Query<Book, BookType, Chapter>(sb.ToString()).AsQueryable().Where(whereLambda);
                     total = query.Count();
                     if (isAsc)
@@ -58,8 +55,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     {
                         query = query.OrderByDescending(orderLambda);
                     }
-                    list = query.Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
-                    return list;
+                    return query.Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                 }
             }
         }
@@ -80,7 +76,7 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
             total = 0;
             List<Book> list = new List<Book>();
 
-            using (var conn = (System.Data.SQLite.SQLiteConnection)Config.Connection)
+            using (IDbConnection conn = Config.Connection)
             {
                 var join = new StringBuilder();
                 join.Append(" FROM Books b LEFT OUTER JOIN BookTypes bt,Chapters c ");

@@ -24,10 +24,8 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     sb.Append("select ms.* ,ss.*,m.* FROM ");
                     sb.Append(" Music_SongSheets ms LEFT OUTER JOIN SongSheets ss,Musics m ");
                     sb.Append(" On ms.SongSheetId=ss.Id AND ms.MusicId=m.Id ");
-                    List<Music_SongSheet> list = new List<Music_SongSheet>();
                     var query = db.Query<Music_SongSheet, SongSheet, Music>(sb.ToString()).AsQueryable();
-                    list = query.Where(whereLambda).ToList();
-                    return list;
+                    return query.Where(whereLambda).ToList();
                 }
             }
         }

@@ -34,11 +34,9 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                         builder.Append(" ORDER BY " + strORDERBY);
                     }
 
-                    List<Special_SpecialType> list = new List<Special_SpecialType>();
-                    var sqlExpression = db.Query<Special_SpecialType, SpecialType, Special>(builder.ToString()).AsQueryable();
-                    total = sqlExpression.Count();
-                    list = sqlExpression.Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
-                    return list;
+                    var query = db.Query<Special_SpecialType, SpecialType, Special>(builder.ToString()).AsQueryable();
+                    total = query.Count();
+                    return query.Skip(pageSize * (pageIndex - 1)).Take(pageSize).ToList();
                 }
             }
         }
