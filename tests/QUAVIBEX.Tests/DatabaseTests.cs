@@ -30,7 +30,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D1_CreatesEveryVersionOnceAndRefusesNewer()
+        public void CreatesEveryVersionOnceAndRefusesNewer()
         {
             var settings = new SettingsService();
             Assert.Equal("18", settings.GetValue("_dataBaseVersion"));
@@ -50,12 +50,12 @@ namespace QUAVIBEX.Tests
             settings.Update("_dataBaseVersion", "19");
             Assert.False(settings.CheckDataBaseVersion());
             settings.Update("_dataBaseVersion", "18");
-            Assert.Equal("默认", settings.GetValue("D1.key", "默认"));
+            Assert.Equal("默认", settings.GetValue("new.key", "默认"));
             settings.Vacuum();
         }
 
         [Fact]
-        public void D2_BookshelfAddListUpdateDelete()
+        public void BookshelfAddListUpdateDelete()
         {
             var books = new BookService();
             var book = NewBook("/books/d2.txt", 3, "修真玄幻");
@@ -99,7 +99,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D2_SetBookTypeClassesAndFallback()
+        public void SetBookTypeClassesAndFallback()
         {
             var books = new BookService();
             var cases = new Dictionary<string, string>
@@ -118,7 +118,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D2_UpdateRefusedWhenCurrentChapterIsNotStored()
+        public void UpdateRefusedWhenCurrentChapterIsNotStored()
         {
             var books = new BookService();
             var book = NewBook("/books/refused.txt", 1);
@@ -131,7 +131,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D2_UpdateChaptersRollsBackWhole()
+        public void UpdateChaptersRollsBackWhole()
         {
             var books = new BookService();
             var book = NewBook("/books/rollback.txt", 2);
@@ -146,7 +146,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D2_DeleteTakesChaptersBookmarksHighlightsAndFilters()
+        public void DeleteTakesChaptersBookmarksHighlightsAndFilters()
         {
             var books = new BookService();
             var book = NewBook("/books/cascade.txt", 2);
@@ -168,7 +168,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D3_ChaptersByBookAndPage()
+        public void ChaptersByBookAndPage()
         {
             var books = new BookService();
             var book = NewBook("/books/d3.txt", 3);
@@ -183,7 +183,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D4_BookSourcesWithRules()
+        public void BookSourcesWithRules()
         {
             var service = new BookSourceService();
             var source = new BookSource { bookSourceName = "d4", bookSourceUrl = "http://d4.example.org" };
@@ -215,7 +215,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D5_GenericServiceOnPlainTables()
+        public void GenericServiceOnPlainTables()
         {
             var service = new DigestService();
             var a = new Digest { Text = "a", BookName = "b", CreatedTime = new DateTime(2020, 1, 2) };
@@ -243,12 +243,12 @@ namespace QUAVIBEX.Tests
             Assert.Equal(0, service.CountAsync(d => d.Text.Length == 1).Result);
 
             var types = new BookTypeService();
-            var type = new BookType { TypeName = "D5" };
+            var type = new BookType { TypeName = "Plain" };
             Assert.True(types.Add(type));
-            type.TypeName = "D5b";
+            type.TypeName = "Plain2";
             Assert.True(types.Update(type));
             Assert.True(types.Delete((int)type.BookTypeId));
-            Assert.False(types.Exists(t => t.TypeName.StartsWith("D5")));
+            Assert.False(types.Exists(t => t.TypeName.StartsWith("Plain")));
 
             var words = new VocabularyService();
             var word = new Vocabulary { Word = "w" };
@@ -257,7 +257,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D6_MusicOncePerUrlAndSongSheetJoin()
+        public void MusicOncePerUrlAndSongSheetJoin()
         {
             var music = new MusicService();
             var song = new Music { Url = "http://m.example.org/1", Name = "一" };
@@ -279,7 +279,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D7_AlbumsAndTheirItems()
+        public void AlbumsAndTheirItems()
         {
             var specials = new SpecialService();
             var special = new Special { Name = "专辑", VoiceItem = new VoiceItem { Id = 7, PageIndex = 2, CurrentIndex = 3 } };
@@ -309,7 +309,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D8_NewsHistoryUpdatesSameUrlAndTrimsPast1000()
+        public void NewsHistoryUpdatesSameUrlAndTrimsPast1000()
         {
             var news = new NewsItemService();
             Assert.True(news.Add(new NewsItem { Url = "http://n.example.org/1", Title = "t" }));
@@ -326,7 +326,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D9_ProxyPool()
+        public void ProxyPool()
         {
             var proxies = new ProxyService();
             Assert.True(proxies.Add(new Proxy { ProxyIP = "127.0.0.1:8001" }));
@@ -345,7 +345,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void D10_SnapshotCopiesTheLiveDatabase()
+        public void SnapshotCopiesTheLiveDatabase()
         {
             new BookService().Add(NewBook("/books/d10.txt", 1));
             string file = Path.Combine(FilePath.EvteNexConfig, "snapshot.db");

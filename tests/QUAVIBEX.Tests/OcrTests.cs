@@ -38,7 +38,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F14_RecognizesADrawnLine()
+        public void RecognizesADrawnLine()
         {
             Assert.True(PpOcrEngine.V5.IsAvailable(out _));
             Assert.Equal("模型目录：" + Models, PpOcrEngine.V5.Describe());
@@ -62,7 +62,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F12_F13_ScannedPdfRecognizedThenContinuedFromCache()
+        public void ScannedPdfRecognizedThenContinuedFromCache()
         {
             string path = ReaderTests.ScannedPdf("scanned.pdf", Line);
             Assert.Equal(Line, ReaderTests.Read(path).Single().Text.Trim());
@@ -83,7 +83,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F14_FallsBackToAnotherProfileAndSaysWhyNoneIsThere()
+        public void FallsBackToAnotherProfileAndSaysWhyNoneIsThere()
         {
             PpOcrEngine.V5.Configure(Empty);
             string tiny = Path.Combine(ReaderTests.Dir, "tiny");
@@ -112,7 +112,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F14_DownloadFallsThroughToTheNextMirrorAndLeavesNoHalfFile()
+        public void DownloadFallsThroughToTheNextMirrorAndLeavesNoHalfFile()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

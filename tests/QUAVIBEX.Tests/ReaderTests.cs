@@ -77,7 +77,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F0_FactoryGivesTheReaderOfEachType()
+        public void FactoryGivesTheReaderOfEachType()
         {
             var expected = new Dictionary<string, Type>
             {
@@ -93,7 +93,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F1_TxtChaptersInEachEncodingAndWrittenBackInItsOwn()
+        public void TxtChaptersInEachEncodingAndWrittenBackInItsOwn()
         {
             string body = "书名\n第一章 开始\n正文一\n第二章 继续\n正文二\n";
             foreach (var encoding in new Encoding[] { new UTF8Encoding(false), new UTF8Encoding(true), Encoding.Unicode, Encoding.BigEndianUnicode, Encoding.GetEncoding(936) })
@@ -114,7 +114,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F1_ChaptersPastThirtyGoOnTheNextPage()
+        public void ChaptersPastThirtyGoOnTheNextPage()
         {
             var chapters = BookUtil.SplitChapters(string.Concat(Enumerable.Range(1, 31).Select(i => "第" + i + "章\n内容\n")));
             Assert.Equal(31, chapters.Count);
@@ -123,7 +123,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F1_TxtOver150MBRefused()
+        public void TxtOver150MBRefused()
         {
             string path = Path.Combine(Dir, "big.txt");
             using (var fs = File.Create(path)) fs.SetLength(151L * 1024 * 1024);
@@ -133,7 +133,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F2_HtmlSplitAtHeadingsWithEntitiesDecoded()
+        public void HtmlSplitAtHeadingsWithEntitiesDecoded()
         {
             string text;
             var chapters = Read(Write("f2.html", "<html><head><title>t</title><style>p{}</style></head><body><h1>第一章</h1><p>A &amp; B&nbsp;&lt;c&gt;</p><h2>Two</h2><p>x<br/>y</p></body></html>"), out text);
@@ -144,7 +144,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F3_MarkdownHeadingsAndParagraphs()
+        public void MarkdownHeadingsAndParagraphs()
         {
             var chapters = Read(Write("f3.md", "# One\n\nSome **bold** text & more\n\n## Two\n- item\n"));
             Assert.Equal(new[] { "One", "Two" }, Names(chapters));
@@ -153,7 +153,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F4_Fb2Sections()
+        public void Fb2Sections()
         {
             string text;
             var chapters = Read(Write("f4.fb2", "<?xml version=\"1.0\" encoding=\"utf-8\"?><FictionBook><body><section><title><p>第一章</p></title><p>一</p></section><section><title><p>第二章</p></title><p>二</p></section></body></FictionBook>"), out text);
@@ -163,7 +163,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F5_RtfCodePageAndUnicode()
+        public void RtfCodePageAndUnicode()
         {
             string text;
             var chapters = Read(Write("f5.rtf", @"{\rtf1\ansi\ansicpg936{\fonttbl{\f0 SimSun;}}\f0 \'b5\'da\'d2\'bb\'d5\'c2\par A & B\par \u20320?\u22909?\par}", Encoding.ASCII), out text);
@@ -172,7 +172,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F6_EpubInSpineOrder()
+        public void EpubInSpineOrder()
         {
             string page = "<html><head><title>{0}</title></head><body><h1>{0}</h1><p>{1}</p></body></html>";
             string path = Zip("f6.epub",
@@ -211,7 +211,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F7_MobiPagesAndRefusals()
+        public void MobiPagesAndRefusals()
         {
             var chapters = Read(Mobi("f7.mobi", "<html><body><h1>第一章</h1><p>一</p><mbp:pagebreak/><p>第二页</p></body></html>"));
             Assert.Equal(new[] { "第一章", "第二页" }, Names(chapters));
@@ -220,7 +220,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F8_DocxWrittenAndReadBack()
+        public void DocxWrittenAndReadBack()
         {
             string path = Path.Combine(Dir, "f8.docx");
             var longer = new Book { BookPathOrBookUrl = path };
@@ -240,7 +240,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F11_ZipWithOneBookReadAndOthersRefused()
+        public void ZipWithOneBookReadAndOthersRefused()
         {
             var chapters = Read(Zip("f11.zip", "readme.nfo", "x", "book/a.txt", "第一章\n内容\n"));
             Assert.Equal("第一章", chapters.Single().ChapterName);
@@ -250,7 +250,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F12_PdfTextLayerPerPage()
+        public void PdfTextLayerPerPage()
         {
             string path = Pdf("f12.pdf", (page, font) => page.AddText("Hello from the text layer", 12, new UglyToad.PdfPig.Core.PdfPoint(20, 100), font));
             string text;
@@ -261,7 +261,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F13_WholeBookTextLayer()
+        public void WholeBookTextLayer()
         {
             string path = Pdf("f13.pdf", (page, font) => page.AddText("Whole book text layer", 12, new UglyToad.PdfPig.Core.PdfPoint(20, 100), font));
             int needOcr;
@@ -289,7 +289,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F12_ScannedPageWithoutOcrEngineLogsWhy()
+        public void ScannedPageWithoutOcrEngineLogsWhy()
         {
             PpOcrEngine.V5.Configure(Dir);
             string path = ScannedPdf("noengine.pdf", "Scanned page");
@@ -303,7 +303,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F10_ChmChaptersFromItsContentsFile()
+        public void ChmChaptersFromItsContentsFile()
         {
             string text;
             var chapters = Read(Data("book.chm"), out text);
@@ -317,7 +317,7 @@ namespace QUAVIBEX.Tests
         }
 
         [Fact]
-        public void F9_DocAndPptTextAndChapters()
+        public void DocAndPptTextAndChapters()
         {
             var chapters = Read(Data("book.doc"));
             Assert.Equal(new[] { "第一章 开端", "第二章 结尾" }, Names(chapters));
