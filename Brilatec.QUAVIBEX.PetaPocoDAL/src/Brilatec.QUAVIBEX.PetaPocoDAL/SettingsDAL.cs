@@ -19,13 +19,13 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
     {
         public void UpdateDataBase1()
         {
-            Assembly ass = Assembly.GetExecutingAssembly();//当前程序集         
+            Assembly assembly = Assembly.GetExecutingAssembly();//当前程序集         
             StringBuilder builder = new StringBuilder();
             if (!Directory.Exists(FilePath.EvteNexConfig))
             {
                 Directory.CreateDirectory(FilePath.EvteNexConfig);
             }
-            using (StreamReader sr = new StreamReader(ass.GetManifestResourceStream("Brilatec.QUAVIBEX.PetaPocoDAL.Books.sql")))
+            using (StreamReader sr = new StreamReader(assembly.GetManifestResourceStream("Brilatec.QUAVIBEX.PetaPocoDAL.Books.sql")))
             {
                 String line;
                 while ((line = sr.ReadLine()) != null)
