@@ -7,6 +7,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using EvteNex.Common;
 using EvteNex.ReaderFile.Utilitys;
 
 namespace EvteNex.ReaderFile.FileForms
@@ -179,7 +180,7 @@ namespace EvteNex.ReaderFile.FileForms
         {
             try
             {
-                string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "EvteNexConfig");
+                string dir = FilePath.EvteNexConfig;
                 if (!Directory.Exists(dir)) return;
                 string logPath = Path.Combine(dir, "log.txt");
                 File.AppendAllText(logPath, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + message + "\r\n", Encoding.UTF8);

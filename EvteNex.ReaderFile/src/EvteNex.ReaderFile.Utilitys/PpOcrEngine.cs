@@ -202,7 +202,7 @@ namespace EvteNex.ReaderFile.Utilitys
                 string exe = AppDomain.CurrentDomain.BaseDirectory;
                 candidates.Add(Path.Combine(exe, "Lib", "ocr", profile.FolderName));
                 candidates.Add(Path.Combine(exe, "ocr", profile.FolderName));
-                try { candidates.Add(Path.Combine(FilePath.EvteNexConfig, "Models", "ocr", profile.FolderName)); } catch { }
+                try { candidates.Add(ModelRoot); } catch { }
                 foreach (string d in candidates)
                 {
                     if (string.IsNullOrEmpty(d) || !Directory.Exists(d)) continue;
