@@ -10,4 +10,5 @@ if [ ${#need[@]} -gt 0 ]; then
 fi
 dotnet build QUAVIBEX.sln -nologo -v q
 # a fresh HOME gives a fresh database (FilePath.EvteNexConfig is under it)
-HOME=$(mktemp -d) PATH="$PWD/stubs:$PATH" dotnet test QUAVIBEX.sln --no-build -nologo
+# a zone east of UTC, so that local time and UTC differ
+HOME=$(mktemp -d) TZ=Asia/Shanghai PATH="$PWD/stubs:$PATH" dotnet test QUAVIBEX.sln --no-build -nologo

@@ -96,6 +96,15 @@ namespace QUAVIBEX.Tests
             Assert.Equal(2, new ChapterService().GetByBook(again.BookId).Count);
             Assert.Equal("其它", again.BookType.TypeName);
             Assert.True(books.Delete(again));
+
+            // a new book was last read just now; one without chapters is on the shelf too
+            Assert.Contains("上次阅读 : 刚刚", new Book().ToString());
+            var bare = new Book { BookName = "bare", BookPathOrBookUrl = "/books/bare.txt" };
+            Assert.True(books.Add(bare));
+            Assert.Equal("其它", books.GetEntities(b => b.BookId == bare.BookId).Single().BookType.TypeName);
+            books.GetPageEntities(out total, 10, 1, "b.BookId=" + bare.BookId, "b.BookId");
+            Assert.Equal(1, total);
+            Assert.True(books.Delete(bare));
         }
 
         [Fact]

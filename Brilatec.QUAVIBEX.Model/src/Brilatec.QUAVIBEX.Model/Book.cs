@@ -33,7 +33,7 @@ namespace Brilatec.QUAVIBEX.Model
             Bookmarks = new List<Bookmark>();
             CurrentChapter = new Chapter();
             IsLocalBook = true;
-            BackReaderDateTime = DateTime.UtcNow;
+            BackReaderDateTime = DateTime.Now;
             Filters = new List<WordFilter>();
         }
 

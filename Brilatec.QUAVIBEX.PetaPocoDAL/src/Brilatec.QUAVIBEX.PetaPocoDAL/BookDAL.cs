@@ -26,8 +26,8 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     conn.Open();
                     StringBuilder sb = new StringBuilder();
                     sb.Append("select b.* ,bt.*,c.* FROM ");
-                    sb.Append(" Books b LEFT OUTER JOIN BookTypes bt,Chapters c ");
-                    sb.Append(" On b.CurrentChapter_Id=c.ChapterId AND b.BookType_Id=bt.BookTypeId ");
+                    sb.Append(" Books b LEFT OUTER JOIN BookTypes bt On b.BookType_Id=bt.BookTypeId ");
+                    sb.Append(" LEFT OUTER JOIN Chapters c On b.CurrentChapter_Id=c.ChapterId ");
                     var query = db.Query<Book, BookType, Chapter>(sb.ToString()).AsQueryable();
                     return query.Where(whereLambda).ToList();
                 }
@@ -43,8 +43,8 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
                     conn.Open();
                     StringBuilder sb = new StringBuilder();
                     sb.Append("select b.* ,bt.*,c.* FROM ");
-                    sb.Append(" Books b LEFT OUTER JOIN BookTypes bt,Chapters c ");
-                    sb.Append(" On b.CurrentChapter_Id=c.ChapterId AND b.BookType_Id=bt.BookTypeId ");
+                    sb.Append(" Books b LEFT OUTER JOIN BookTypes bt On b.BookType_Id=bt.BookTypeId ");
+                    sb.Append(" LEFT OUTER JOIN Chapters c On b.CurrentChapter_Id=c.ChapterId ");
                     var query = db.Query<Book, BookType, Chapter>(sb.ToString()).AsQueryable().Where(whereLambda);
                     total = query.Count();
                     if (isAsc)
@@ -79,9 +79,9 @@ namespace Brilatec.QUAVIBEX.PetaPocoDAL
             using (IDbConnection conn = Config.Connection)
             {
                 var join = new StringBuilder();
-                join.Append(" FROM Books b LEFT OUTER JOIN BookTypes bt,Chapters c ");
-                join.Append(" WHERE b.CurrentChapter_Id=c.ChapterId AND b.BookType_Id=bt.BookTypeId ");
-                if (!string.IsNullOrEmpty(strWHERE)) join.Append(" AND " + strWHERE);
+                join.Append(" FROM Books b LEFT OUTER JOIN BookTypes bt ON b.BookType_Id=bt.BookTypeId ");
+                join.Append(" LEFT OUTER JOIN Chapters c ON b.CurrentChapter_Id=c.ChapterId ");
+                if (!string.IsNullOrEmpty(strWHERE)) join.Append(" WHERE " + strWHERE);
                 using (var db = new Database(conn))
                 {
                     conn.Open();
