@@ -98,6 +98,9 @@ namespace QUAVIBEX.Tests
                 Assert.Equal(PdfOcrEngineKind.PpOcr6Tiny, kind);
                 Assert.StartsWith("没有找到 PP-OCRv5（中文） 模型", error);
                 Assert.EndsWith("改用PP-OCRv6 轻量（中文）", error);
+                using (var page = new Bitmap(8, 8))
+                    Assert.Equal(string.Empty, PpOcrEngine.V6Tiny.Recognize(page));
+                Assert.StartsWith("加载 PP-OCRv6 轻量（中文） 模型失败：", PpOcrEngine.V6Tiny.LastError);
             }
             finally
             {

@@ -178,17 +178,18 @@ namespace QUAVIBEX.Tests
             string path = Zip("f6.epub",
                 "mimetype", "application/epub+zip",
                 "META-INF/container.xml", "<container><rootfiles><rootfile full-path=\"OEBPS/content.opf\"/></rootfiles></container>",
-                "OEBPS/content.opf", "<package><manifest><item id=\"c2\" href=\"c2.xhtml\"/><item id=\"c1\" href=\"c1.xhtml\"/><item id=\"css\" href=\"s.css\"/></manifest><spine><itemref idref=\"c1\"/><itemref idref=\"c2\"/></spine></package>",
+                "OEBPS/content.opf", "<package><manifest><item id=\"c2\" href=\"c%202.xhtml\"/><item id=\"c1\" href=\"c1.xhtml\"/><item id=\"css\" href=\"s.css\"/><item id=\"c3\" href=\"c3.xhtml\"/></manifest><spine><itemref idref=\"c1\"/><itemref idref=\"c2\"/><itemref idref=\"c3\"/></spine></package>",
                 "OEBPS/c1.xhtml", string.Format(page, "Chapter One", "first"),
-                "OEBPS/c2.xhtml", string.Format(page, "Chapter Two", "second"));
+                "OEBPS/c 2.xhtml", string.Format(page, "Chapter Two", "second"));
             var chapters = Read(path);
-            Assert.Equal(new[] { "Chapter One", "Chapter Two" }, Names(chapters));
+            Assert.Equal(new[] { "Chapter One", "Chapter Two", "第3章" }, Names(chapters));
             Assert.Contains("second", chapters[1].Text);
+            Assert.Contains("c3.xhtml", chapters[2].Text);
         }
 
-        internal static string Mobi(string name, string html, int compression = 1, int encryption = 0)
+        internal static string Mobi(string name, string html, int compression = 1, int encryption = 0, byte[] body = null)
         {
-            byte[] text = Encoding.UTF8.GetBytes(html);
+            byte[] text = body ?? Encoding.UTF8.GetBytes(html);
             var header = new byte[232];
             Action<byte[], int, long, int> put = (b, at, v, n) => { for (int i = 0; i < n; i++) b[at + i] = (byte)(v >> (8 * (n - 1 - i))); };
             put(header, 0, compression, 2);
@@ -217,6 +218,14 @@ namespace QUAVIBEX.Tests
             Assert.Equal(new[] { "第一章", "第二页" }, Names(chapters));
             Assert.Contains("带 DRM 保护", Assert.Throws<NotSupportedException>(() => Read(Mobi("drm.mobi", "<p>x</p>", 2, 2))).Message);
             Assert.Contains("HUFF/CDIC", Assert.Throws<NotSupportedException>(() => Read(Mobi("huff.mobi", "<p>x</p>", 17480))).Message);
+
+            // an embedded book whose package file has no spine: its pages by name, without the package file
+            string pack = Zip("embedded.zip", "content.opf", "<package><metadata><title>PACKAGE ONLY</title></metadata><manifest><item id=\"p\" href=\"p.html\"/></manifest></package>",
+                "p.html", "<html><body><p>第一页</p></body></html>");
+            string text;
+            Read(Mobi("f7zip.mobi", null, body: File.ReadAllBytes(pack)), out text);
+            Assert.Contains("第一页", text);
+            Assert.DoesNotContain("PACKAGE ONLY", text);
         }
 
         [Fact]
@@ -237,6 +246,10 @@ namespace QUAVIBEX.Tests
             var chapters = Read(path, out text);
             Assert.Equal(new[] { "第一章 甲", "第二章 乙" }, Names(chapters));
             Assert.Contains("甲的内容", chapters[0].Text);
+
+            // a package without its document part: the error comes out and the unpacked folder goes
+            Assert.ThrowsAny<IOException>(() => Read(Zip("broken.docx", "word/other.xml", "<x/>")));
+            Assert.False(Directory.Exists(Path.Combine(FilePath.EvteNexConfig, "Temp", "broken")));
         }
 
         [Fact]

@@ -148,8 +148,12 @@ namespace EvteNex.ReaderFile.FileForms
                             chapters.Add(new Chapter { ChapterIndex = (int)o, Text = document.DocumentNode.InnerText });
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        lock (chapters)
+                        {
+                            chapters.Add(new Chapter { ChapterIndex = (int)o, Text = ex.Message });
+                        }
                     }
                 }, i);
             }

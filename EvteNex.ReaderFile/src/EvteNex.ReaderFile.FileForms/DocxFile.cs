@@ -43,15 +43,21 @@ namespace EvteNex.ReaderFile.FileForms
             string extractPath = ExtractFile(path);
             string documentPath = extractPath + "/word/document.xml";
             string xml = null;
-            using (FileStream fs = File.OpenRead(documentPath))
+            try
             {
-                XmlDocument xmlDocument = new XmlDocument();
-                xmlDocument.XmlResolver = null;
-                xmlDocument.Load(fs);
-                xml = xmlDocument.InnerText;
+                using (FileStream fs = File.OpenRead(documentPath))
+                {
+                    XmlDocument xmlDocument = new XmlDocument();
+                    xmlDocument.XmlResolver = null;
+                    xmlDocument.Load(fs);
+                    xml = xmlDocument.InnerText;
+                }
+                sb.Append(xml);
             }
-            sb.Append(xml);
-            Directory.Delete(extractPath, true);
+            finally
+            {
+                Directory.Delete(extractPath, true);
+            }
             return BookUtil.SplitChapters(xml);
         }
 

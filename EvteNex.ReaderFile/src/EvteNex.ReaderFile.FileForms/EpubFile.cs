@@ -84,7 +84,7 @@ namespace EvteNex.ReaderFile.FileForms
                             string temp = hrefs[tempNum];
                             if (string.IsNullOrEmpty(temp)) return;
                             if (!temp.EndsWith("html", StringComparison.OrdinalIgnoreCase)) return;
-                            temp = temp.Replace("../", "");
+                            temp = Uri.UnescapeDataString(temp.Replace("../", ""));
                             if (temp.StartsWith("/")) temp = temp.Substring(1);
                             string filePath = contentPath + "/" + temp;
                             if (!IsInsideFolder(extractPath, filePath)) return;
@@ -129,7 +129,11 @@ namespace EvteNex.ReaderFile.FileForms
                         }
                         catch (Exception e)
                         {
-
+                            // 读不出的章节也留在书里，正文写出错原因
+                            lock (this)
+                            {
+                                chapters.Add(new Chapter { ChapterName = string.Format("第{0}章", (int)index + 1), ChapterIndex = (int)index, Text = e.Message });
+                            }
                         }
                     }), i);
                 }

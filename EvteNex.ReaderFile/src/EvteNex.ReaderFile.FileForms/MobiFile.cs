@@ -260,13 +260,14 @@ namespace EvteNex.ReaderFile.FileForms
                         if (r.Attributes["idref"] == null) continue;
                         string href;
                         if (!map.TryGetValue(r.Attributes["idref"].Value, out href)) continue;
-                        string p = Path.GetFullPath(Path.Combine(dir, href.Replace('/', Path.DirectorySeparatorChar)));
+                        string p = Path.GetFullPath(Path.Combine(dir, Uri.UnescapeDataString(href).Replace('/', Path.DirectorySeparatorChar)));
                         if (File.Exists(p) && !ordered.Contains(p)) ordered.Add(p);
                     }
                     if (ordered.Count > 0) return ordered;
                 }
                 catch { }
             }
+            files.RemoveAll(opfs.Contains);
             files.Sort(StringComparer.OrdinalIgnoreCase);
             return files;
         }

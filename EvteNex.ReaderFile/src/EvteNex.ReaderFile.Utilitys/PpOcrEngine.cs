@@ -275,8 +275,8 @@ namespace EvteNex.ReaderFile.Utilitys
                 catch (Exception ex)
                 {
                     why = "加载 " + profile.DisplayName + " 模型失败：" + ex.Message;
-                    lastError = why;
                     Reset();
+                    lastError = why;
                     return false;
                 }
             }
