@@ -216,7 +216,7 @@ namespace EvteNex.ReaderFile.FileForms
                         all.Append("<mbp:pagebreak/>");
                         all.Append(File.ReadAllText(f, FileEncoding.EncodingType.GetType(f) ?? Encoding.UTF8));
                     }
-                    catch { }
+                    catch (Exception ex) { all.Append(ex.Message); }
                 }
                 return all.Length > 0 ? all.ToString() : null;
             }
